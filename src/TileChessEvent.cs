@@ -1,0 +1,36 @@
+using GameNetcodeStuff;
+using UnityEngine;
+using UnityEngine.Events;
+
+internal class TileChessEvent : MonoBehaviour
+{
+	public int tile;
+
+	public ChessObject chessObject;
+
+	private InteractTrigger interactTrigger;
+
+	public void Awake()
+	{
+		Debug.Log((object)("Awake tile:" + tile));
+		// Requires an InteractTrigger on the same object; Awake throws without one.
+		interactTrigger = GetComponent<InteractTrigger>();
+		((UnityEvent<PlayerControllerB>)(object)interactTrigger.onInteract).AddListener((UnityAction<PlayerControllerB>)SelectTile);
+	}
+
+	/// <summary>
+	/// Unsubscribes the listener added in Awake so the trigger stops calling this destroyed tile.
+	/// </summary>
+	public void OnDestroy()
+	{
+		((UnityEvent<PlayerControllerB>)(object)interactTrigger.onInteract).RemoveListener((UnityAction<PlayerControllerB>)SelectTile);
+	}
+
+	/// <summary>
+	/// The interacting player is ignored; only this tile's index reaches the chess object.
+	/// </summary>
+	public void SelectTile(PlayerControllerB player)
+	{
+		chessObject.SelectTile(tile);
+	}
+}
