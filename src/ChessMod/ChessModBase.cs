@@ -7,7 +7,6 @@ using LethalLib.Modules;
 using System;
 using System.IO;
 using System.Reflection;
-using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
 
