@@ -51,6 +51,8 @@ internal sealed class Board
 
     public GameObject Find(string name) => gameObject.transform.Find(name).gameObject;
 
+    public GameObject Tile(int index) => gameObject.transform.Find("Tiles").Find(index.ToString()).gameObject;
+
     /// <summary>The pieces as the example draws them from the scene, in FEN's piece placement.</summary>
     public string Fen
     {
@@ -91,4 +93,5 @@ internal sealed class Board
         : new[] { ("PRNBQK".IndexOf(char.ToUpper(c)) + 1 + (char.IsUpper(c) ? 6 : 0)).ToString("00") }));
 
     public const string Start = "rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR";
+    public const string AfterE4 = "rnbqkbnr/pppppppp/8/8/4P3/8/PPPP1PPP/RNBQKBNR";
 }
