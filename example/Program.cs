@@ -52,9 +52,9 @@ public static class Program
     public static void Run(string command, GameObject board, PlayerControllerB player)
     {
         string[] words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length == 2 && words[0] == "wait")
+        if (words.Length == 2 && words[0] == "wait" && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds))
         {
-            Scene.Tick(float.Parse(words[1], CultureInfo.InvariantCulture));
+            Scene.Tick(seconds);
             return;
         }
         Transform target = command switch

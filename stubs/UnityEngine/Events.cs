@@ -15,7 +15,7 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() => listeners.Clear();
 
-        /// <summary>Calls the listeners that were there when it began, so one may unhook the others.</summary>
+        /// <summary>Calls the listeners that were there when it began, so that a listener may unhook listeners.</summary>
         public void Invoke(T0 arg0)
         {
             foreach (UnityAction<T0> call in listeners.ToArray())
