@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -37,6 +38,23 @@ internal sealed class Board
             File.WriteAllText(file, config);
         }
         return file;
+    }
+
+    /// <summary>What the action writes to standard output: the log sources and the sounds.</summary>
+    public static string Printed(Action action)
+    {
+        var printed = new StringWriter();
+        TextWriter console = Console.Out;
+        Console.SetOut(printed);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return printed.ToString();
     }
 
     /// <summary>Runs the example's commands, each followed by a tick.</summary>

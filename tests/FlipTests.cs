@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -25,19 +24,11 @@ public class FlipTests
     public void FlipSoundsTheBoardOnceAndEachStandingPieceOnce()
     {
         var board = new Board();
-        var sounds = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(sounds);
-        try
+        string[] lines = Board.Printed(() =>
         {
             board.Play("reset");
             Scene.Tick();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        string[] lines = sounds.ToString().Split(Environment.NewLine);
+        }).Split(Environment.NewLine);
         Assert.Equal((1, 32), (lines.Count(l => l == "BoardHitFloor"), lines.Count(l => l == "ChessPieceFalling")));
     }
 

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using BepInEx;
@@ -21,18 +20,8 @@ public class PluginTests
     [Fact]
     public void LoadingWiresTheBoardPrefabAndSellsIt()
     {
-        var log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        ChessObject chess;
-        try
-        {
-            chess = Load(null);
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        ChessObject chess = null;
+        string log = Board.Printed(() => chess = Load(null));
 
         Assert.Equal((3f, 4f, true, true), (chess.size, chess.timeToReset, chess.doTheFlip, chess.canResetMoves));
         Assert.Equal(
@@ -48,7 +37,7 @@ public class PluginTests
         Assert.Contains(chess.gameObject, NetworkManager.Singleton.NetworkPrefabs);
         var sold = Unlockables.registered.Last();
         Assert.Equal((1, StoreType.Decor), (sold.price, sold.store));
-        Assert.Contains("Chess Mod loaded.", log.ToString());
+        Assert.Contains("Chess Mod loaded.", log);
     }
 
     [Fact]

@@ -96,6 +96,7 @@ namespace UnityEngine
             var bundle = new AssetBundle();
             var links = new List<(Object asset, string field, string path)>();
             var parents = new List<Transform>();
+            Type Named(string typeName) => typeof(Object).Assembly.GetTypes().First(t => t.Name == typeName);
             foreach (string line in File.ReadAllLines(path).Where(l => l.Trim().Length > 0 && !l.StartsWith("#")))
             {
                 int depth = (line.Length - line.TrimStart().Length) / 2;
@@ -103,7 +104,7 @@ namespace UnityEngine
                 Object asset;
                 if (depth == 0)
                 {
-                    Type type = typeof(Object).Assembly.GetTypes().First(t => t.Name == words[1]);
+                    Type type = Named(words[1]);
                     asset = type == typeof(GameObject) ? new GameObject(null, true) : (Object)Activator.CreateInstance(type);
                     asset.name = Path.GetFileNameWithoutExtension(words[0]);
                     bundle.assets[words[0]] = asset;
@@ -128,7 +129,7 @@ namespace UnityEngine
                     }
                     else
                     {
-                        ((GameObject)asset).Attach(typeof(Object).Assembly.GetTypes().First(t => t.Name == word));
+                        ((GameObject)asset).Attach(Named(word));
                     }
                 }
                 if (asset is GameObject gameObject)

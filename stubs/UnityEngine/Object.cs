@@ -12,12 +12,8 @@ namespace UnityEngine
     {
         public virtual string name { get; set; }
 
-        public static GameObject Instantiate(GameObject original)
-        {
-            var map = new Dictionary<Object, Object>();
-            GameObject copy = CopyTree(original, null, map);
-            return Finish(copy, map);
-        }
+        public static GameObject Instantiate(GameObject original) =>
+            Instantiate(original, original.transform.localPosition, original.transform.localRotation, null);
 
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation, Transform parent)
         {
@@ -25,7 +21,13 @@ namespace UnityEngine
             GameObject copy = CopyTree(original, parent, map);
             copy.transform.position = position;
             copy.transform.rotation = rotation;
-            return Finish(copy, map);
+            copy.name += "(Clone)";
+            foreach (KeyValuePair<Object, Object> pair in map.Where(p => p.Key is Component && !(p.Key is Transform)))
+            {
+                CopyFields(pair.Key, pair.Value, map);
+            }
+            copy.Wake();
+            return copy;
         }
 
         /// <summary>
@@ -65,17 +67,6 @@ namespace UnityEngine
             {
                 CopyTree(child.gameObject, copy.transform, map);
             }
-            return copy;
-        }
-
-        private static GameObject Finish(GameObject copy, Dictionary<Object, Object> map)
-        {
-            copy.name += "(Clone)";
-            foreach (KeyValuePair<Object, Object> pair in map.Where(p => p.Key is Component && !(p.Key is Transform)))
-            {
-                CopyFields(pair.Key, pair.Value, map);
-            }
-            copy.Wake();
             return copy;
         }
 
