@@ -655,6 +655,7 @@ internal class ChessObject : NetworkBehaviour
     public void UndisplayValidMoves()
     {
         validTiles.Clear();
+        validCastlingTiles.Clear();
         for (int i = 0; i < 64; i++) {
             tilesMeshRenderer[i].enabled = false;
         }
@@ -736,15 +737,16 @@ internal class ChessObject : NetworkBehaviour
         if (!IsValidBoardString(updatedBoard) || (!isReset && !IsValidBoardString(previous)))
             return;
 
-        // A reset does not go on the undo stack. The stack itself is cleared inside InitBoard.
+        // A reset does not go on the undo stack. The stack itself is cleared inside InitBoard,
+        // which UpdateBoardClientRpc runs on every player for a reset.
         if (!isReset) {
             moves.Add(previous);
         }
-        UpdateBoardClientRpc(updatedBoard, isWhite);
+        UpdateBoardClientRpc(updatedBoard, isWhite, isReset);
     }
 
     [ClientRpc]
-    public void UpdateBoardClientRpc(string updatedBoard, bool isWhite)
+    public void UpdateBoardClientRpc(string updatedBoard, bool isWhite, bool isReset = false)
     {
         if (NetworkManager == null || !NetworkManager.IsListening)
             return;
@@ -752,6 +754,9 @@ internal class ChessObject : NetworkBehaviour
         if (!IsValidBoardString(updatedBoard))
             return;
 
+        if (isReset) {
+            InitBoard();
+        }
         StringToBoard(updatedBoard);
         Update3DBoard();
         UndisplayValidMoves();
@@ -890,10 +895,10 @@ internal class ChessObject : NetworkBehaviour
             FlipBoardClientRpc(playerPos);
         }
         else {
-            // With flipping off, the host resets and then sends false, so white moves first on
-            // every client.
+            // With flipping off, the host resets and then sends false with the reset, so every
+            // client resets too and white moves first.
             InitBoard();
-            UpdateBoardClientRpc(BoardToString(), false);
+            UpdateBoardClientRpc(BoardToString(), false, true);
         }
     }
     [ClientRpc]

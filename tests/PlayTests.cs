@@ -91,6 +91,17 @@ public class PlayTests
         Assert.Empty(board.chess.moves);
         board.Play("e2");
         Assert.Equal("e4 e3 e2", board.Lit);
+
+        // Another player's reset reaches the host as a reset message: the host's undo stack and
+        // king-moved flags go with the old game.
+        board.SetUp("4k3/8/8/8/8/8/8/R3K2R");
+        board.Play("e1", "f1", "e8", "d8");
+        board.chess.UpdateBoardServerRpc(Board.Position(Board.Start), "", false, true);
+        board.Play("undo");
+        Assert.Equal(Board.Start, board.Fen);
+        board.SetUp("4k3/8/8/8/8/8/8/R3K2R");
+        board.Play("e1");
+        Assert.Equal("d2 e2 f2 c1 d1 e1 f1 g1", board.Lit);
     }
 
     [Fact]
