@@ -33,7 +33,7 @@ namespace ChessMod
                 Instance = this;
             }
 
-            this.mls = BepInEx.Logging.Logger.CreateLogSource("BranoRex.ChessMod");
+            this.mls = BepInEx.Logging.Logger.CreateLogSource(modGUID);
             this.mls.LogInfo("Chess Mod awakened.");
             // Default size 3. Setting 2 gives a smaller board.
             this.size = base.Config.Bind<float>("ChessMod", "Size", 3f, "If you want it smaller, I sugest 2");
@@ -43,12 +43,12 @@ namespace ChessMod
             AssetBundle assetBundle = AssetBundle.LoadFromFile(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "chessmod_fenlevik"));
             UnlockableItemDef unlockableItemDef = assetBundle.LoadAsset<UnlockableItemDef>("Assets/Items/Chess/ChessUnlockable.asset");
             GameObject prefabObject = unlockableItemDef.unlockable.prefabObject;
-            GameObject gameObject = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Pawn.001.prefab");
-            GameObject gameObject2 = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Queen.001.prefab");
-            GameObject gameObject3 = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/King.002.prefab");
-            GameObject gameObject4 = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Bishop.001.prefab");
-            GameObject gameObject5 = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Knight.001.prefab");
-            GameObject gameObject6 = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Rook.001.prefab");
+            GameObject pawnPrefab = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Pawn.001.prefab");
+            GameObject queenPrefab = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Queen.001.prefab");
+            GameObject kingPrefab = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/King.002.prefab");
+            GameObject bishopPrefab = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Bishop.001.prefab");
+            GameObject knightPrefab = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Knight.001.prefab");
+            GameObject rookPrefab = assetBundle.LoadAsset<GameObject>("Assets/Items/Chess/Pieces/Rook.001.prefab");
             Material blackMat = assetBundle.LoadAsset<Material>("Assets/Items/Chess/Black.mat");
             Material whiteMat = assetBundle.LoadAsset<Material>("Assets/Items/Chess/White.mat");
             AudioClip audioFloor = assetBundle.LoadAsset<AudioClip>("Assets/Items/Chess/BoardHitFloor.ogg");
@@ -58,12 +58,12 @@ namespace ChessMod
             // these fields. Config values are read once here, and a change takes effect on the
             // next game start.
             ChessObject chessObject = prefabObject.AddComponent<ChessObject>();
-            chessObject.PawnPrefab = gameObject;
-            chessObject.BishopPrefab = gameObject4;
-            chessObject.QueenPrefab = gameObject2;
-            chessObject.KnightPrefab = gameObject5;
-            chessObject.RookPrefab = gameObject6;
-            chessObject.KingPrefab = gameObject3;
+            chessObject.PawnPrefab = pawnPrefab;
+            chessObject.BishopPrefab = bishopPrefab;
+            chessObject.QueenPrefab = queenPrefab;
+            chessObject.KnightPrefab = knightPrefab;
+            chessObject.RookPrefab = rookPrefab;
+            chessObject.KingPrefab = kingPrefab;
             chessObject.blackMat = blackMat;
             chessObject.whiteMat = whiteMat;
             chessObject.audioFlip = audioFlip;
@@ -73,8 +73,8 @@ namespace ChessMod
             chessObject.timeToReset = this.timeForReset.Value;
             chessObject.doTheFlip = this.resetAnimation.Value;
             chessObject.canResetMoves = this.canUndoButton.Value;
-            Transform transform = prefabObject.transform.Find("Tiles");
-            if (transform == null)
+            Transform tilesTransform = prefabObject.transform.Find("Tiles");
+            if (tilesTransform == null)
             {
                 this.mls.LogError("No tiles found");
                 // Without tiles the prefab is never registered or sold, and Harmony patches are
@@ -88,14 +88,14 @@ namespace ChessMod
                 // Each child of "Tiles" must be named by its square index, 0 to 63. A non-numeric
                 // name throws and one above 63 overflows the arrays. Either error ends the loop,
                 // so later tiles get no click handler, but loading still carries on.
-                foreach (object obj in transform)
+                foreach (Transform tileTransform in tilesTransform)
                 {
-                    int num = int.Parse(((Transform)obj).name);
-                    chessObject.tiles[num] = ((Transform)obj).gameObject;
-                    chessObject.tilesMeshRenderer[num] = ((Transform)obj).gameObject.GetComponent<MeshRenderer>();
-                    TileChessEvent tileChessEvent = ((Transform)obj).gameObject.AddComponent<TileChessEvent>();
+                    int tileIndex = int.Parse(tileTransform.name);
+                    chessObject.tiles[tileIndex] = tileTransform.gameObject;
+                    chessObject.tilesMeshRenderer[tileIndex] = tileTransform.gameObject.GetComponent<MeshRenderer>();
+                    TileChessEvent tileChessEvent = tileTransform.gameObject.AddComponent<TileChessEvent>();
                     tileChessEvent.chessObject = chessObject;
-                    tileChessEvent.tile = num;
+                    tileChessEvent.tile = tileIndex;
                 }
             }
             catch (Exception ex)
@@ -108,7 +108,7 @@ namespace ChessMod
             Utilities.FixMixerGroups(prefabObject);
             // Sold in the decor store for a price of 1.
             Unlockables.RegisterUnlockable(unlockableItemDef, 1, StoreType.Decor);
-            Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), null);
+            Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly());
             this.mls.LogInfo("Chess Mod loaded.");
         }
 
