@@ -1,6 +1,5 @@
 using GameNetcodeStuff;
 using UnityEngine;
-using UnityEngine.Events;
 
 internal class TileChessEvent : MonoBehaviour
 {
@@ -12,10 +11,10 @@ internal class TileChessEvent : MonoBehaviour
 
 	public void Awake()
 	{
-		Debug.Log((object)("Awake tile:" + tile));
+		Debug.Log("Awake tile:" + tile);
 		// Requires an InteractTrigger on the same object; Awake throws without one.
 		interactTrigger = GetComponent<InteractTrigger>();
-		((UnityEvent<PlayerControllerB>)(object)interactTrigger.onInteract).AddListener((UnityAction<PlayerControllerB>)SelectTile);
+		interactTrigger.onInteract.AddListener(SelectTile);
 	}
 
 	/// <summary>
@@ -23,7 +22,7 @@ internal class TileChessEvent : MonoBehaviour
 	/// </summary>
 	public void OnDestroy()
 	{
-		((UnityEvent<PlayerControllerB>)(object)interactTrigger.onInteract).RemoveListener((UnityAction<PlayerControllerB>)SelectTile);
+		interactTrigger.onInteract.RemoveListener(SelectTile);
 	}
 
 	/// <summary>

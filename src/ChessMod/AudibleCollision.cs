@@ -12,9 +12,9 @@ public class AudibleCollision : MonoBehaviour
 	{
 		audioSource = GetComponent<AudioSource>();
 		// Reuses an existing AudioSource and adds one only when the object has none.
-		if ((Object)(object)audioSource == (Object)null)
+		if (audioSource == null)
 		{
-			audioSource = base.gameObject.AddComponent<AudioSource>();
+			audioSource = gameObject.AddComponent<AudioSource>();
 		}
 	}
 
