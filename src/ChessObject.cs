@@ -791,7 +791,7 @@ internal class ChessObject : NetworkBehaviour
          wK = 12,
          Size = 13,
          */
-        int[] count = new int[13]; // Contador de piezas. Corresponde a la piezas de la lista.
+        int[] count = new int[(int)ChessPiece.Size]; // Contador de piezas. Corresponde a la piezas de la lista.
         int tileNumber = 0; // Por cada tilde en el tablero que recorro.
         Debug.Log("Pawns & Queens");
         for (int i = 0; i < 8; i++) {
