@@ -875,9 +875,8 @@ internal class ChessObject : NetworkBehaviour
         if (!piece.activeSelf) {
             piece.SetActive(true);
         }
-        Transform pieceTransform = piece.transform;
         tiles[tile].SetActive(true);
-        pieceTransform.localPosition = tiles[tile].transform.localPosition;
+        piece.transform.localPosition = tiles[tile].transform.localPosition;
     }
 
     // Device
